@@ -1,0 +1,11 @@
+namespace Ticketer.SystemInit
+{
+	public enum ShutDownKind
+	{
+		None,
+		StartApps,
+		TurnOff,
+		TurnOffWithTimedWake,
+		JustExit
+	}
+}
