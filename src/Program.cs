@@ -42,7 +42,7 @@ namespace BootLauncher
 				}
 			}
 
-			//Coredll work around to ignore storage cards that aren't truly flash cards
+			//Work around to ignore storage cards that aren't truly flash cards
 			//Some cameras and readers appear as storage cards
 			if (Directory.Exists(STORAGE_CARD))
 			{
@@ -207,7 +207,7 @@ namespace BootLauncher
 			return exitParam;
 		}
 
-		//<summary>Bug 23086- Do not reboot until the coredll card has been recognised</summary>
+		//<summary>Bug 23086- Do not reboot until the storage card has been recognised</summary>
 		static bool IsRealStorageCardPresent()
 		{
 			try
