@@ -147,25 +147,25 @@ namespace BootLauncher
 		{
 			try
 			{
-				RegistryKey ind = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("HARDWARE\\TicketerInfo", true);
-				if (ind == null)
+				RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("HARDWARE\\TicketerInfo", true);
+				if (key == null)
 				{
 					return;
 				}
 
 				//- check watchdog shutdown record
-				object val = ind.GetValue("watchDogShutdown", null);
+				object val = key.GetValue("watchDogShutdown", null);
 				if (val != null)
 				{
 					if (val.ToString() == "true")
 					{
 						_log.Error("Watchdog reboot detected");
-						ind.DeleteValue("watchDogShutdown");
-						ind.Flush();
+						key.DeleteValue("watchDogShutdown");
+						key.Flush();
 					}
 				}
 
-				val = ind.GetValue("watchdog_disabled", null);
+				val = key.GetValue("watchdog_disabled", null);
 				if (val != null)
 				{
 					if (val.ToString() == "true")
@@ -174,7 +174,7 @@ namespace BootLauncher
 					}
 				}
 
-				ind.Close();
+				key.Close();
 			}
 			catch (Exception ex)
 			{
